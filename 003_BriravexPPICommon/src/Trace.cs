@@ -53,7 +53,7 @@ Import Profile properties from an XML file to SharePoint.
 
 *********** Required Parameters are: ***********
 -url <UrlToWeb>
--file <FileName.xml>
+-filename <FileName.xml>
 
 *********** XML File structure Properties: ***********
 <Properties>
