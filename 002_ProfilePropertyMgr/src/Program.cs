@@ -27,7 +27,7 @@ namespace ProfilePropertyMgr
                         UserProfileManager profileManager = new UserProfileManager(context);
                         switch (inputs.CurrentOperation)
                         {
-                            case Operation.None:
+                            case Operation.Unspecified:
                                 // Thrown into the catch below so the error is traced rather than
                                 // crashing the tool.
                                 throw new InvalidOperationException("Invalid input operation specified, or input operation omitted, cannot continue. Take notice of the casing of your input operation.");
