@@ -11,7 +11,6 @@ using System.Xml.Serialization;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Portal;
 using Microsoft.SharePoint.Portal.WebControls;
-using Microsoft.SharePoint.Utilities;
 
 namespace e_office.SharePoint.Lookup.WebParts
 {
