@@ -111,5 +111,18 @@ namespace Tests
             editor.SyncChanges();
             Assert.Equal(region.Id.ToString("B"), fields.SelectedValue);
         }
+
+        [Fact]
+        public void EditorPartWithoutAListKeepsTheStoredField()
+        {
+            SPContext.Current.List = null;
+            Guid stored = filter.PageFieldID = Guid.NewGuid();
+            EditorPart editor = ((IWebEditable)filter).CreateEditorParts().Cast<EditorPart>().Single();
+            typeof(EditorPart).GetField("webPartToEdit", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(editor, filter);
+            editor.SyncChanges();
+            Assert.True(editor.ApplyChanges());
+            Assert.Equal(stored, filter.PageFieldID);
+        }
+
     }
 }

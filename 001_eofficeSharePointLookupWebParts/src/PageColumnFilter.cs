@@ -157,8 +157,8 @@ namespace e_office.SharePoint.Lookup.WebParts
               return arr;
             }
 
-            // Non-string values such as numbers go through the string converter with the invariant
-            // culture, so decimals keep a "." separator regardless of page language.
+            // Non-string values such as numbers are converted with the invariant culture, so
+            // decimals keep a "." separator regardless of page language.
             Type t = value.GetType();
             TypeConverter converter = TypeDescriptor.GetConverter(typeof(string));
             if (converter.CanConvertFrom(t))
@@ -171,7 +171,7 @@ namespace e_office.SharePoint.Lookup.WebParts
               return (string[])converter.ConvertFrom(null, CultureInfo.InvariantCulture, value);
             }
             // Last resort so a non-null value never yields null here.
-            return new string[] { value.ToString() };
+            return new string[] { Convert.ToString(value, CultureInfo.InvariantCulture) };
           }
         }
       }
@@ -272,8 +272,11 @@ namespace e_office.SharePoint.Lookup.WebParts
 		{
 			PageColumnFilter part = this.WebPartToEdit as PageColumnFilter;
 			// Every option value is a Guid in "B" format, so this parse round-trips with
-			// SyncChanges.
-			part.PageFieldID = new Guid(_selectField.SelectedValue);
+			// SyncChanges; with no list there are no options, and the stored field is kept.
+			if (_selectField.SelectedValue.Length != 0)
+			{
+				part.PageFieldID = new Guid(_selectField.SelectedValue);
+			}
 			return true;
 		}
 
@@ -283,8 +286,13 @@ namespace e_office.SharePoint.Lookup.WebParts
       // set.
       EnsureChildControls();
       PageColumnFilter part = WebPartToEdit as PageColumnFilter;
-      // The stored ID must match one of the option values built in CreateChildControls.
-      _selectField.SelectedValue = part.PageFieldID.ToString("B");
+      // A stored ID that is not among the option values built in CreateChildControls (no list,
+      // or a hidden or deleted field) leaves the selection as it is.
+      ListItem stored = _selectField.Items.FindByValue(part.PageFieldID.ToString("B"));
+      if (stored != null)
+      {
+        _selectField.SelectedValue = stored.Value;
+      }
     }
   }
 }

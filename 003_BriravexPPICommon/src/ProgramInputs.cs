@@ -115,6 +115,9 @@ namespace Briravex.PPI.Common
                     switch (args[i])
                     {
                         case "-url":
+                            // A switch without a value returns with IsValid still false.
+                            if (i + 1 == args.Length)
+                                return;
                             this.url = args[i + 1];
                             i++;
                             break;
@@ -135,6 +138,8 @@ namespace Briravex.PPI.Common
                                 return;
                             break;
                         case "-filename":
+                            if (i + 1 == args.Length)
+                                return;
                             this.fileName = args[i + 1];
                             i++;
                             break;
