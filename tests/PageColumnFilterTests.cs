@@ -123,6 +123,5 @@ namespace Tests
             Assert.True(editor.ApplyChanges());
             Assert.Equal(stored, filter.PageFieldID);
         }
-
     }
 }
