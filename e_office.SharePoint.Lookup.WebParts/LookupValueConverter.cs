@@ -28,26 +28,26 @@ namespace e_office.SharePoint.Lookup.WebParts
       if (destinationType == typeof(string[]))
       {
         if (value == null) return null;
-        var collection1 = value as SPFieldLookupValueCollection;
-        var collection2 = value as SPFieldUserValueCollection;
+        var lookupValues = value as SPFieldLookupValueCollection;
+        var userValues = value as SPFieldUserValueCollection;
         // A plain string is a single raw lookup value, so it becomes a one-element array with its
         // ID prefix removed.
-        if (collection1 == null && collection2 == null) return new string[] {ConvertSharePointLinkToValue(value.ToString())};
-        if (collection1 != null)
+        if (lookupValues == null && userValues == null) return new string[] {ConvertSharePointLinkToValue(value.ToString())};
+        if (lookupValues != null)
         {
-          var arr = new string[collection1.Count];
-          for (int i = 0; i < collection1.Count; ++i)
+          var arr = new string[lookupValues.Count];
+          for (int i = 0; i < lookupValues.Count; ++i)
           {
-            arr[i] = collection1[i].LookupValue;
+            arr[i] = lookupValues[i].LookupValue;
           }
           return arr;
         }
-        if (collection2 != null)
+        if (userValues != null)
         {
-          var arr = new string[collection2.Count];
-          for (int i = 0; i < collection2.Count; ++i)
+          var arr = new string[userValues.Count];
+          for (int i = 0; i < userValues.Count; ++i)
           {
-            arr[i] = collection2[i].LookupValue;
+            arr[i] = userValues[i].LookupValue;
           }
           return arr;
         }

@@ -252,15 +252,15 @@ namespace e_office.SharePoint.Lookup.WebParts
         }
         // Sorted by title with culture-sensitive comparison so the list reads alphabetically; IDs
         // follow their titles.
-        fields.Sort((KeyValuePair<Guid, string> fields1, KeyValuePair<Guid, string> fields2) => {
-          return fields1.Value.CompareTo(fields2.Value);
+        fields.Sort((KeyValuePair<Guid, string> field1, KeyValuePair<Guid, string> field2) => {
+          return field1.Value.CompareTo(field2.Value);
         });
         for (int i = 0; i < fields.Count; i++)
         {
           KeyValuePair<Guid, string> f = fields[i];
           if (f.Key != Guid.Empty)
           {
-            _selectField.Items.Add(new ListItem(fields[i].Value, fields[i].Key.ToString("B")));
+            _selectField.Items.Add(new ListItem(f.Value, f.Key.ToString("B")));
           }
         }
       }
