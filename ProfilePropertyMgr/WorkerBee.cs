@@ -197,10 +197,9 @@ namespace ProfilePropertyMgr
         /// </summary>
         private static bool ShouldExport(PropertyInfo typeProperty, Property profileProperty, bool entireProperty)
         {
-            bool ret = false;
             // Non-short-circuit operators mean every condition is evaluated; FullName is only
             // non-null for the closed types returned by GetProperties.
-            ret = typeProperty.CanRead & typeProperty.CanWrite & (typeProperty.PropertyType.IsValueType | typeProperty.PropertyType.FullName.Equals("System.String"));
+            bool ret = typeProperty.CanRead & typeProperty.CanWrite & (typeProperty.PropertyType.IsValueType | typeProperty.PropertyType.FullName.Equals("System.String"));
             if(ret & entireProperty)
             {
                 object tempData = typeProperty.GetValue(profileProperty, null);
